@@ -1,0 +1,9 @@
+/*
+ * Declares a command with no members of its own, relying wholly on HDMVCommand.
+ */
+using HDMVCompiler;
+
+namespace Muxer.BdcCompiler {
+	class ncStillOn : HDMVCommand {
+	}
+}
