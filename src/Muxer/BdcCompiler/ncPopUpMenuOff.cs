@@ -1,7 +1,7 @@
 /*
  * Declares a command that adds nothing, inheriting all behaviour from HDMVCommand.
  */
-using HDMVCompiler;
+using static Muxer.BdcCompiler.HDMVCompiler;
 
 namespace Muxer.BdcCompiler {
 	class ncPopUpMenuOff : HDMVCommand {

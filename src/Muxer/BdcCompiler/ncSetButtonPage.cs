@@ -7,7 +7,7 @@
  */
 using System;
 using System.Collections.Generic;
-using HDMVCompiler;
+using static Muxer.BdcCompiler.HDMVCompiler;
 
 namespace Muxer.BdcCompiler
 {
@@ -32,10 +32,10 @@ namespace Muxer.BdcCompiler
         {
             string ret = "SetButtonPage";
             if (Button_flag)
-                ret += " Button:" + ArgumentToString((UInt32)(m_DestinationArgument & (m_CommandInfo.IFlag1 ? 0xFFF : 0xFFFF)), m_CommandInfo.IFlag1);
+                ret += " Button:" + ArgumentToString((UInt32)(m_DestinationArgument & (CommandInfo.IFlag1 ? 0xFFFF : 0xFFF)), CommandInfo.IFlag1);
             if (Page_flag)
                 ret += " Page(Effect:" + (Effect_off_flag ? "Off" : "On") + "):"
-                    + ArgumentToString((UInt32)(m_SourceArgument & (m_CommandInfo.IFlag2 ? 0xFFF : 0xFF)), m_CommandInfo.IFlag2);
+                    + ArgumentToString((UInt32)(m_SourceArgument & (CommandInfo.IFlag2 ? 0xFF : 0xFFF)), CommandInfo.IFlag2);
             return ret;
         }
 

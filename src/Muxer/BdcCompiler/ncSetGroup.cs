@@ -10,7 +10,7 @@
 using System;
 using System.Collections.Generic;
 
-using HDMVCompiler;
+using static Muxer.BdcCompiler.HDMVCompiler;
 
 namespace Muxer.BdcCompiler
 {

@@ -6,7 +6,7 @@
  */
 using System;
 using System.Collections.Generic;
-using HDMVCompiler;
+using static Muxer.BdcCompiler.HDMVCompiler;
 
 namespace Muxer.BdcCompiler
 {
@@ -17,8 +17,8 @@ namespace Muxer.BdcCompiler
             // Each operand is masked to 16 bits when its IFlag is set and to 12 bits otherwise
             // before formatting.
             return "SetNVTimer " + ArgumentToString((UInt32)(this.DestinationArgument &
-                (m_CommandInfo.IFlag1 ? 0xFFFF : 0xFFF)), m_CommandInfo.IFlag1)
-                + " " + ArgumentToString((UInt32)(this.SourceArgument & (m_CommandInfo.IFlag2 ? 0xFFFF : 0xFFF)), m_CommandInfo.IFlag2);
+                (CommandInfo.IFlag1 ? 0xFFFF : 0xFFF)), CommandInfo.IFlag1)
+                + " " + ArgumentToString((UInt32)(this.SourceArgument & (CommandInfo.IFlag2 ? 0xFFFF : 0xFFF)), CommandInfo.IFlag2);
         }
 
         public override bool Parse(StringToken Command, List<StringToken> Arguments, List<CompileError> errors, Dictionary<string, int> labels)

@@ -4,12 +4,11 @@
  */
 using System;
 using System.Collections.Generic;
-using HDMVCompiler;
-using UOPsInfo;
+using static Muxer.BdcCompiler.HDMVCompiler;
 
 namespace Muxer.BdcCompiler
 {
-	class ncSetOutputMode : HDMVCompiler.HDMVCommand
+	class ncSetOutputMode : HDMVCommand
 	{
 		public override bool Parse(StringToken Command, List<StringToken> Arguments, List<CompileError> errors, Dictionary<string, int> labels)
 		{

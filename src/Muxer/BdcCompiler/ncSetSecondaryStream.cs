@@ -9,9 +9,8 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using HDMVCompiler;
-using UOPsInfo;
-using MultyParamsParser;
+using static Muxer.BdcCompiler.HDMVCompiler;
+using static Muxer.BdcCompiler.MultyParamsParser;
 
 namespace Muxer.BdcCompiler
 {
@@ -21,7 +20,7 @@ namespace Muxer.BdcCompiler
 	/// audio in bits 16-27 with flags at bits 31 and 30, and the PiP value in bits 0-11 with flags
 	/// at bits 15, 14 and 13.
 	/// </summary>
-	internal class ncSetSecondaryStream : HDMVCompiler.HDMVCommand
+	internal class ncSetSecondaryStream : HDMVCommand
 	{
 		private bool Secondary_Viseo_flag
 		{
@@ -193,7 +192,7 @@ namespace Muxer.BdcCompiler
 			Dictionary<string,Value> parsedArguments;
 			// PiP_PG_textST is listed under two keys, so whether Valid is On comes from which key
 			// was written, not from a separate value.
-			MultyParamsParser.MultyParamsParser.Parse(Arguments, errors, out parsedArguments, "ShowVideo:", "PlayAudio:", "ShowPiP_PG_textST:", "VideoSize:", "Video:", "Audio:", "PiP_PG_textST(Valid:On):", "PiP_PG_textST(Valid:Off):");
+			MultyParamsParser.Parse(Arguments, errors, out parsedArguments, "ShowVideo:", "PlayAudio:", "ShowPiP_PG_textST:", "VideoSize:", "Video:", "Audio:", "PiP_PG_textST(Valid:On):", "PiP_PG_textST(Valid:Off):");
 			if (!parsedArguments.ContainsKey("ShowVideo:")) {
 				errors.Add(new CompileError(String.Format(CompileError.ceNotContainParameter, "ShowVideo"), Command));
 				return false;
@@ -261,23 +260,23 @@ namespace Muxer.BdcCompiler
 			UInt32 PiP_PG_textST_val = 0;
 			// All values are fetched and their kinds compared before any word is written.
 			if (VideoSize_set) {
-				if (!MultyParamsParser.MultyParamsParser.GetValue("VideoSize:", "VideoSize", out VideoSize_immed, out VideoSize_val, parsedArguments, errors))
+				if (!MultyParamsParser.GetValue("VideoSize:", "VideoSize", out VideoSize_immed, out VideoSize_val, parsedArguments, errors))
 					return false;
 			}
 			if (Video_set) {
-				if (!MultyParamsParser.MultyParamsParser.GetValue("Video:", "Video", out Video_immed, out Video_val, parsedArguments, errors))
+				if (!MultyParamsParser.GetValue("Video:", "Video", out Video_immed, out Video_val, parsedArguments, errors))
 					return false;
 			}
 			if (Audio_set) {
-				if (!MultyParamsParser.MultyParamsParser.GetValue("Audio:", "Audio", out Audio_immed, out Audio_val, parsedArguments, errors))
+				if (!MultyParamsParser.GetValue("Audio:", "Audio", out Audio_immed, out Audio_val, parsedArguments, errors))
 					return false;
 			}
 			if (PiP_PG_textST_set) {
 				if (PiP_PG_textST_valid) {
-					if (!MultyParamsParser.MultyParamsParser.GetValue("PiP_PG_textST(Valid:On):", "PiP_PG_textST", out PiP_PG_textST_immed, out PiP_PG_textST_val, parsedArguments, errors))
+					if (!MultyParamsParser.GetValue("PiP_PG_textST(Valid:On):", "PiP_PG_textST", out PiP_PG_textST_immed, out PiP_PG_textST_val, parsedArguments, errors))
 						return false;
 				} else {
-					if (!MultyParamsParser.MultyParamsParser.GetValue("PiP_PG_textST(Valid:Off):", "PiP_PG_textST", out PiP_PG_textST_immed, out PiP_PG_textST_val, parsedArguments, errors))
+					if (!MultyParamsParser.GetValue("PiP_PG_textST(Valid:Off):", "PiP_PG_textST", out PiP_PG_textST_immed, out PiP_PG_textST_val, parsedArguments, errors))
 						return false;
 				}
 			}

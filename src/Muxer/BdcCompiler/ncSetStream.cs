@@ -9,7 +9,7 @@
  */
 using System;
 using System.Collections.Generic;
-using HDMVCompiler;
+using static Muxer.BdcCompiler.HDMVCompiler;
 
 namespace Muxer.BdcCompiler
 {

@@ -8,9 +8,8 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using HDMVCompiler;
-using UOPsInfo;
-using MultyParamsParser;
+using static Muxer.BdcCompiler.HDMVCompiler;
+using static Muxer.BdcCompiler.MultyParamsParser;
 
 namespace Muxer.BdcCompiler
 {
@@ -19,7 +18,7 @@ namespace Muxer.BdcCompiler
 	/// shows it, bits 12-13 hold alignment and bits 0-11 the PG number. SourceArgument: bit 31
 	/// marks IG with IG in bits 16-27; bit 15 marks angle with the angle in the low bits.
 	/// </summary>
-	internal class ncSetStreamSS : HDMVCompiler.HDMVCommand
+	internal class ncSetStreamSS : HDMVCommand
 	{
 		private bool Audio_flag
 		{
@@ -177,7 +176,7 @@ namespace Muxer.BdcCompiler
 		public override bool Parse(StringToken Command, List<StringToken> Arguments, List<CompileError> errors, Dictionary<string, int> labels)
 		{
 			Dictionary<string, Value> parsedArguments;
-			MultyParamsParser.MultyParamsParser.Parse(Arguments, errors, out parsedArguments, "ShowPG_textST:", "Audio:", "PG_textST_Alignment:", "PG_textST:", "IG:", "Angle:");
+			MultyParamsParser.Parse(Arguments, errors, out parsedArguments, "ShowPG_textST:", "Audio:", "PG_textST_Alignment:", "PG_textST:", "IG:", "Angle:");
 			if (!parsedArguments.ContainsKey("ShowPG_textST:"))
 			{
 				errors.Add(new CompileError(String.Format(CompileError.ceNotContainParameter, "ShowPG_textST"), Command));
@@ -213,27 +212,27 @@ namespace Muxer.BdcCompiler
 			UInt32 Angle_val = 0;
 			if (Audio_set)
 			{
-				if (!MultyParamsParser.MultyParamsParser.GetValue("Audio:", "Audio", out Audio_immed, out Audio_val, parsedArguments, errors))
+				if (!MultyParamsParser.GetValue("Audio:", "Audio", out Audio_immed, out Audio_val, parsedArguments, errors))
 					return false;
 			}
 			if (PG_textST_Alignment_set)
 			{
-				if (!MultyParamsParser.MultyParamsParser.GetValue("PG_textST_Alignment:", "PG_textST_Alignment", out PG_textST_Alignment_immed, out PG_textST_Alignment_val, parsedArguments, errors))
+				if (!MultyParamsParser.GetValue("PG_textST_Alignment:", "PG_textST_Alignment", out PG_textST_Alignment_immed, out PG_textST_Alignment_val, parsedArguments, errors))
 					return false;
 			}
 			if (PG_textST_set)
 			{
-				if (!MultyParamsParser.MultyParamsParser.GetValue("PG_textST:", "PG_textST", out PG_textST_immed, out PG_textST_val, parsedArguments, errors))
+				if (!MultyParamsParser.GetValue("PG_textST:", "PG_textST", out PG_textST_immed, out PG_textST_val, parsedArguments, errors))
 					return false;
 			}
 			if (IG_set)
 			{
-				if (!MultyParamsParser.MultyParamsParser.GetValue("IG:", "IG", out IG_immed, out IG_val, parsedArguments, errors))
+				if (!MultyParamsParser.GetValue("IG:", "IG", out IG_immed, out IG_val, parsedArguments, errors))
 					return false;
 			}
 			if (Angle_set)
 			{
-				if (!MultyParamsParser.MultyParamsParser.GetValue("Angle:", "Angle", out Angle_immed, out Angle_val, parsedArguments, errors))
+				if (!MultyParamsParser.GetValue("Angle:", "Angle", out Angle_immed, out Angle_val, parsedArguments, errors))
 					return false;
 			}
 

@@ -1,7 +1,7 @@
 /*
  * Declares a command that overrides nothing, so HDMVCommand supplies its behaviour.
  */
-using HDMVCompiler;
+using static Muxer.BdcCompiler.HDMVCompiler;
 
 namespace Muxer.BdcCompiler {
 	class ncStillOff : HDMVCommand {

@@ -1,7 +1,7 @@
 /*
  * Declares a command with no members of its own, relying wholly on HDMVCommand.
  */
-using HDMVCompiler;
+using static Muxer.BdcCompiler.HDMVCompiler;
 
 namespace Muxer.BdcCompiler {
 	class ncStillOn : HDMVCommand {
