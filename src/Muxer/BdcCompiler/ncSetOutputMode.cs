@@ -33,11 +33,11 @@ namespace Muxer.BdcCompiler
 			}
 			if (IsRegister(Arguments[0].Text))
 			{
-				m_DestinationArgument = StrToRegister(Arguments[0].Text);
+				m_DestinationArgument = (UInt32)StrToRegister(Arguments[0].Text);
 			}
 			else
 			{
-				m_DestinationArgument = StrToUint(Arguments[0].Text);
+				m_DestinationArgument = (UInt32)StrToUint(Arguments[0].Text);
 				// A literal above 1, such as 2, is an error. Literals also set command-code bit
 				// 0x00800000, while registers leave it clear.
 				if (m_DestinationArgument > 1)
