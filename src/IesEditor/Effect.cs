@@ -12,6 +12,7 @@ using System.Xml.Serialization;
 using System.Text;
 using System.ComponentModel;
 using Muxer.ObjectEditorAttributes;
+using Muxer.Design.Editors;
 
 namespace IesEditor
 {

@@ -19,6 +19,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Drawing;
 using Muxer.ObjectEditorAttributes;
+using Muxer.Design.Editors;
 
 namespace IesEditor
 {
