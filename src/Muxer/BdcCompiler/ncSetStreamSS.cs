@@ -135,7 +135,7 @@ namespace Muxer.BdcCompiler
 		{
 			// Alignment is printed only inside the PG_textST part, so an alignment given without
 			// PG_textST is packed but never shown.
-			string res = "SetStream ShowPG_textST:" + (disp_s_flag ? "On" : "Off");
+			string res = "SetStreamSS ShowPG_textST:" + (disp_s_flag ? "On" : "Off");
 			if (Audio_flag) {
 				res += " Audio:";
 				// Audio and PG_textST both follow IFlag1, and IG and Angle both follow IFlag2,
