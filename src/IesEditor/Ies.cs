@@ -48,7 +48,7 @@ namespace IesEditor
         /// Otherwise it scans a run of display sets starting at that set for a page or effect that
         /// uses the palette's ID together with the object's ID.
         /// </summary>
-        public bool GetUsingObjectAndPalette(Muxer.Elements.PaletteSegment Palette, Muxer.Elements.ObjectSegment Object)
+        public bool GetUsingObjectAndPalette(PaletteSegment Palette, ObjectSegment Object)
         {
             Guid PaletteGuid = Palette.guid;
             Guid ObjectGuid = Object.guid;
@@ -79,13 +79,13 @@ namespace IesEditor
             int End = Math.Max(PaletteBegin, PaletteEnd);
             //Если между кадрами есть кадры, до конечного кадра включительно
             for (int i = Begin + 1; i <= End; i++)
-                if (DisplaySets[i].Interactive.Composition.State != State.Normal)
+                if (DisplaySets[i].Interactive.Composition.State != CompositionState.Normal)
                     return false;
             // Extends End forward over the following Normal-state display sets and stops before
             // the first set that is not Normal, or at the last set. Example: states [Epoch,
             // Normal, Normal, Acquire] with End 0 give End 2.
             for (int i = End + 1; i < DisplaySets.Length; i++)
-                if (DisplaySets[i].Interactive.Composition.State != State.Normal)
+                if (DisplaySets[i].Interactive.Composition.State != CompositionState.Normal)
                 {
                     End = i-1;
                     break;
@@ -100,11 +100,11 @@ namespace IesEditor
             // the object ID falls inside any of its normal, selected or activated ranges, both
             // ends included. Example: normal range 5..8 matches object 7.
             for (int i = Begin; i <= End; i++)
-                foreach (Muxer.Elements.Page Page in DisplaySets[i].Interactive.InterData.Pages)
+                foreach (Page Page in DisplaySets[i].Interactive.InterData.Pages)
                 {
                     if (Page.Palette_id_ref == PaletteNum)
-                        foreach (Muxer.Elements.BOG BOG in Page.BOGs)
-                            foreach (Muxer.Elements.Button Button in BOG.Buttons)
+                        foreach (BOG BOG in Page.BOGs)
+                            foreach (Button Button in BOG.Buttons)
                                 if ((Button.Activated_start_object_id_ref <= ObjectNum && Button.Activated_end_object_id_ref >= ObjectNum) ||
                                     (Button.Selected_start_object_id_ref <= ObjectNum && Button.Selected_end_object_id_ref >= ObjectNum) ||
                                     (Button.Normal_start_object_id_ref <= ObjectNum && Button.Normal_end_object_id_ref >= ObjectNum))
@@ -114,16 +114,16 @@ namespace IesEditor
                     // Effects are checked on every page in the range, whatever the page's own
                     // palette. An effect matches when its palette ref equals PaletteID and one of
                     // its composition objects refers to exactly this object ID.
-                    foreach (Muxer.Elements.Effect Effect in Page.InEffects.Effects)
+                    foreach (Effect Effect in Page.InEffects.Effects)
                         if (Effect.Palette_id_ref == PaletteNum)
-                            foreach (Muxer.Elements.CompositionObject COB in Effect.Objects)
+                            foreach (CompositionObject COB in Effect.Objects)
                                 if (COB.ObjectIdRef == ObjectNum)
                                 {
                                     return true;
                                 }
-                    foreach (Muxer.Elements.Effect Effect in Page.OutEffects.Effects)
+                    foreach (Effect Effect in Page.OutEffects.Effects)
                         if (Effect.Palette_id_ref == PaletteNum)
-                            foreach (Muxer.Elements.CompositionObject COB in Effect.Objects)
+                            foreach (CompositionObject COB in Effect.Objects)
                                 if (COB.ObjectIdRef == ObjectNum)
                                 {
                                     return true;
@@ -178,9 +178,9 @@ namespace IesEditor
             //Обход всех сегментно
             foreach (IesDisplaySet DisplaySet in DisplaySets)
             {
-                foreach (Muxer.Elements.Page Page in DisplaySet.Interactive.InterData.Pages)
-                    foreach (Muxer.Elements.BOG BOG in Page.BOGs)
-                        foreach (Muxer.Elements.Button Button in BOG.Buttons)
+                foreach (Page Page in DisplaySet.Interactive.InterData.Pages)
+                    foreach (BOG BOG in Page.BOGs)
+                        foreach (Button Button in BOG.Buttons)
                             Button.Locked = true;
             }
         }
@@ -193,13 +193,13 @@ namespace IesEditor
             //Обход всех сегментно
             foreach (IesDisplaySet DisplaySet in DisplaySets)
             {
-                foreach (Muxer.Elements.Page Page in DisplaySet.Interactive.InterData.Pages)
+                foreach (Page Page in DisplaySet.Interactive.InterData.Pages)
                 {
-                    foreach (Muxer.Elements.Effect Effect in Page.InEffects.Effects)
-                        foreach (Muxer.Elements.CompositionObject COB in Effect.Objects)
+                    foreach (Effect Effect in Page.InEffects.Effects)
+                        foreach (CompositionObject COB in Effect.Objects)
                             COB.Locked = true;
-                    foreach (Muxer.Elements.Effect Effect in Page.OutEffects.Effects)
-                        foreach (Muxer.Elements.CompositionObject COB in Effect.Objects)
+                    foreach (Effect Effect in Page.OutEffects.Effects)
+                        foreach (CompositionObject COB in Effect.Objects)
                             COB.Locked = true;
                 }
             }
@@ -442,14 +442,14 @@ namespace IesEditor
         public void ChangePaletteRef(IesDisplaySet startDisplaySet, SortedDictionary<byte, byte> changedIds)
         {
             byte NewRef;
-            foreach (Muxer.Elements.Page Page in startDisplaySet.Interactive.InterData.Pages)
+            foreach (Page Page in startDisplaySet.Interactive.InterData.Pages)
             {
                 // Each ref is looked up once, so chained entries do not cascade. With {1→2, 2→3},
                 // a ref of 1 becomes 2, not 3.
                 if (changedIds.TryGetValue(Page.Palette_id_ref, out NewRef)) Page.Palette_id_ref = NewRef;
-                foreach (Muxer.Elements.Effect Effect in Page.InEffects.Effects)
+                foreach (Effect Effect in Page.InEffects.Effects)
                     if (changedIds.TryGetValue(Effect.Palette_id_ref, out NewRef)) Effect.Palette_id_ref = NewRef;
-                foreach (Muxer.Elements.Effect Effect in Page.OutEffects.Effects)
+                foreach (Effect Effect in Page.OutEffects.Effects)
                     if (changedIds.TryGetValue(Effect.Palette_id_ref, out NewRef)) Effect.Palette_id_ref = NewRef;
             }
         }
@@ -460,10 +460,10 @@ namespace IesEditor
         public void ChangeObjectRef(IesDisplaySet startDisplaySet, SortedDictionary<UInt16, UInt16> changedIds)
         {
             UInt16 NewRef;
-            foreach (Muxer.Elements.Page Page in startDisplaySet.Interactive.InterData.Pages)
+            foreach (Page Page in startDisplaySet.Interactive.InterData.Pages)
             {
-                foreach (Muxer.Elements.BOG BOG in Page.BOGs)
-                    foreach (Muxer.Elements.Button Button in BOG.Buttons)
+                foreach (BOG BOG in Page.BOGs)
+                    foreach (Button Button in BOG.Buttons)
                     {
                         if (changedIds.TryGetValue(Button.Normal_start_object_id_ref, out NewRef)) Button.Normal_start_object_id_ref = NewRef;
                         if (changedIds.TryGetValue(Button.Normal_end_object_id_ref, out NewRef)) Button.Normal_end_object_id_ref = NewRef;
@@ -472,11 +472,11 @@ namespace IesEditor
                         if (changedIds.TryGetValue(Button.Activated_start_object_id_ref, out NewRef)) Button.Activated_start_object_id_ref = NewRef;
                         if (changedIds.TryGetValue(Button.Activated_end_object_id_ref, out NewRef)) Button.Activated_end_object_id_ref = NewRef;
                     }
-                foreach (Muxer.Elements.Effect Effect in Page.InEffects.Effects)
-                    foreach (Muxer.Elements.CompositionObject CompositionObject in Effect.Objects)
+                foreach (Effect Effect in Page.InEffects.Effects)
+                    foreach (CompositionObject CompositionObject in Effect.Objects)
                         if (changedIds.TryGetValue(CompositionObject.ObjectIdRef, out NewRef)) CompositionObject.ObjectIdRef = NewRef;
-                foreach (Muxer.Elements.Effect Effect in Page.OutEffects.Effects)
-                    foreach (Muxer.Elements.CompositionObject CompositionObject in Effect.Objects)
+                foreach (Effect Effect in Page.OutEffects.Effects)
+                    foreach (CompositionObject CompositionObject in Effect.Objects)
                         if (changedIds.TryGetValue(CompositionObject.ObjectIdRef, out NewRef)) CompositionObject.ObjectIdRef = NewRef;
             }
         }
@@ -486,7 +486,7 @@ namespace IesEditor
         private IesDisplaySet[] GetDisplaySetsFromNormalCase(IesDisplaySet start)
         {
             // A display set that is not Normal is searched on its own.
-            if (start.Interactive.Composition.State != State.Normal)
+            if (start.Interactive.Composition.State != CompositionState.Normal)
                 return new IesDisplaySet[] { start };
             //Начало Normal Case.
             List<IesDisplaySet> ret = new List<IesDisplaySet>();
@@ -499,7 +499,7 @@ namespace IesEditor
                 if (OnceHave)
                 {
                     ret.Add(DisplaySets[i]);
-                    if (DisplaySets[i].Interactive.Composition.State != State.Normal)
+                    if (DisplaySets[i].Interactive.Composition.State != CompositionState.Normal)
                         return ret.ToArray();
                 }
                 // This test comes after the OnceHave block, so start is not added twice in the
@@ -515,7 +515,7 @@ namespace IesEditor
             return null;
         }
         //Целая способность интерфейса не обращать внимание на номера сегментов.
-        public Muxer.Elements.PaletteSegment GetPaletteByID(IesDisplaySet DisplaySet, byte ID)
+        public PaletteSegment GetPaletteByID(IesDisplaySet DisplaySet, byte ID)
         {
             // Searches the set itself first, then earlier ones nearest first, and returns the
             // first palette with this ID. Returns null when no set in the sequence holds it.
@@ -523,7 +523,7 @@ namespace IesEditor
             if (Sets != null)
                 foreach (IesDisplaySet DSet in Sets)
                 {
-                    Muxer.Elements.PaletteSegment Test = DSet.GetPaletteByID(ID);
+                    PaletteSegment Test = DSet.GetPaletteByID(ID);
                     if (Test != null)
                     {
                         return Test;
@@ -532,14 +532,14 @@ namespace IesEditor
             return null;
         }
         //Непосредственная работа с базами данных.
-        public Muxer.Elements.ObjectSegment GetObjectByID(IesDisplaySet DisplaySet, UInt16 ID)
+        public ObjectSegment GetObjectByID(IesDisplaySet DisplaySet, UInt16 ID)
         {
             // Same search order as GetPaletteByID, for object segments.
             IesDisplaySet[] Sets = GetDisplaySetsFromNormalCase(DisplaySet);
             if (Sets != null)
                 foreach (IesDisplaySet DSet in Sets)
                 {
-                    Muxer.Elements.ObjectSegment Test = DSet.GetObjectByID(ID);
+                    ObjectSegment Test = DSet.GetObjectByID(ID);
                     if (Test != null)
                     {
                         return Test;
