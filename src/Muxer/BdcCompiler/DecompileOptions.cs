@@ -1,3 +1,6 @@
+/*
+ * Text choices of HDMVDecompiler.Decompile.
+ */
 namespace Muxer.BdcCompiler
 {
     /// <summary>

@@ -1,3 +1,6 @@
+/*
+ * CRC-32 of MPEG-2 sections, used by BitWriter.WriteCRC.
+ */
 namespace Muxer.Utils
 {
     /// <summary>
