@@ -11,6 +11,12 @@ namespace IesEditor
 		public object Tag;
 		public ITreeNode Node;
 
+		// XmlSerializer(typeof(Ies)) reaches this type through the ChildNodes properties and
+		// needs a parameterless constructor (Mono refuses to build the serializer without it).
+		public TreeNodeClass()
+		{
+		}
+
 		public TreeNodeClass(string caption, int imageIndex, object tag, ITreeNode node)
 		{
 			Caption = caption;
