@@ -111,7 +111,7 @@ namespace Muxer.ObjectEditorAttributes
             if (level == 0)
             {
                 foreach (TreeNode n2 in node.Nodes)
-                    if (n2.Tag.GetType().GUID == type.GUID && n2.Tag != skipObject) objects.Add(n2.Tag);
+                    if (n2.Tag.GetType() == type && n2.Tag != skipObject) objects.Add(n2.Tag);
             }
             else
             {
