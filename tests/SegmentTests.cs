@@ -1,12 +1,13 @@
 /*
  * Interactive Graphics segments: demux of a stream built with BitWriter, the FormatException
  * paths, palette/object insertion with ID renumbering and ref remapping, deletion, object order
- * correction and PaletteFinder.
+ * correction, PaletteFinder, and the XML project save/load with the original images.
  */
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Windows.Forms;
 using Muxer.Utils;
 using Xunit;
 
@@ -323,6 +324,42 @@ namespace IesEditor.Tests
             Assert.Equal(new byte[] { 236, 235, 255 }, new[] { map[0, 0], map[0, 1], map[0, 2] });
             Assert.False(identical);
             Assert.Equal(new byte[] { 235, 236 }, Array.ConvertAll(finder.GetUsedPalette(), e => e.id));
+        }
+        static Page FirstPage(Ies ies)
+        {
+            // Page.BackgroundBitmap reaches the Ies through the tree, so a tree is built as a host does.
+            TreeEditingTests.BuildTree(ies);
+            return ies.DisplaySets[0].Interactive.InterData.Pages[0];
+        }
+
+        [Fact]
+        public void SaveToXML_LoadFromXML_RoundTripsProjectAndImages()
+        {
+            Ies ies = Load(Stream());
+            Bitmap image = new Bitmap(3, 2);
+            image.SetPixel(2, 1, Color.FromArgb(255, 200, 10, 30));
+            FirstPage(ies).BackgroundBitmap = image;
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(dir);
+            string file = Path.Combine(dir, "menu.xml"), again = Path.Combine(dir, "again.xml");
+            try
+            {
+                ies.SaveToXML(file);
+                Ies loaded = Ies.LoadFromXML(file);
+                loaded.SaveToXML(again);
+
+                Assert.Equal(File.ReadAllText(file), File.ReadAllText(again));
+                ObjectSegment obj = loaded.DisplaySets[0].Objects[0];
+                Assert.Equal(new[] { 70, 2, 7 }, new[] { obj.Width, obj.Height, (int)obj.Pixelmap[1, 69] });
+                Assert.Equal(255, loaded.DisplaySets[0].Palettes[1].Entries[0].T);
+                Bitmap back = FirstPage(loaded).BackgroundBitmap;
+                Assert.Equal(image.Size, back.Size);
+                Assert.Equal(image.GetPixel(2, 1), back.GetPixel(2, 1));
+                Assert.Equal(image.GetPixel(0, 0), back.GetPixel(0, 0));
+
+                Assert.Null(FirstPage(Ies.LoadFromXML(file, Path.Combine(dir, "none") + "\\")).BackgroundBitmap);
+            }
+            finally { Directory.Delete(dir, true); }
         }
     }
 }
