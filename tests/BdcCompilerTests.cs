@@ -2,7 +2,11 @@
  * Tests of the HDMV navigation-command compiler and decompiler: codes of the command table,
  * compile -> decompile -> compile round trip, error positions and decompile options.
  */
+using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Reflection;
+using System.Threading;
 using Muxer.BdcCompiler;
 using Xunit;
 
@@ -50,6 +54,28 @@ namespace IesEditor.Tests
             Assert.Equal(code, Compile(debugText, HDMVCompiler.CompilationType.MovieObject, out again));
             string labelled = HDMVDecompiler.Decompile(code, new DecompileOptions { MakeLabels = true });
             Assert.Equal(code, Compile(labelled, HDMVCompiler.CompilationType.MovieObject, out again));
+        }
+
+        [Fact]
+        public void LowerCaseKeywordsUnderTurkishCulture()
+        {
+            // The keyword table is built once per process, so it is rebuilt here under tr-TR, where
+            // 'i' upper-cases to a char above 255.
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            FieldInfo field = typeof(HDMVCompiler).GetField("KeyWords", BindingFlags.NonPublic | BindingFlags.Static);
+            object keyWords = field.GetValue(null);
+            try
+            {
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("tr-TR");
+                field.SetValue(null, Activator.CreateInstance(field.FieldType, true));
+                string debugText;
+                Assert.Equal(new uint[] { 0x48400700, 1, 10, 0, 0, 0 }, Compile("if [1] < 10\nnop", HDMVCompiler.CompilationType.MovieObject, out debugText));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+                field.SetValue(null, keyWords);
+            }
         }
 
         // Code words follow the HDMV layout: operand count, group, sub-group, immediate flags, option.

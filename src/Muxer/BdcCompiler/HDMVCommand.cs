@@ -1014,7 +1014,7 @@ namespace Muxer.BdcCompiler
                 case "<=": command = new ncLE(); break;
                 case "<": command = new ncLT(); break;
                 default: errors.Add(new HDMVCompiler.CompileError(
-                           String.Format(HDMVCompiler.CompileError.ceWrongComparationOperator, Arguments[2].Text), Arguments[2]));
+                           String.Format(HDMVCompiler.CompileError.ceWrongComparationOperator, Arguments[1].Text), Arguments[1]));
                            return null;// Cat't apear because check it on main parser
             }
 

@@ -180,7 +180,7 @@ namespace Muxer.BdcCompiler
                 {
                     if (CharIndexes[ch].correct)
                     {
-                        char chupper = Char.Parse(ch.ToString().ToUpper());
+                        char chupper = Char.Parse(ch.ToString().ToUpperInvariant());
                         if (chupper == ch)
                         {
                             CharIndexes[ch].index = CorrectCharCount++;

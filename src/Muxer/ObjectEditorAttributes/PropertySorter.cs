@@ -177,8 +177,11 @@ namespace Muxer.ObjectEditorAttributes
 		public override object ConvertTo(ITypeDescriptorContext context,
 			System.Globalization.CultureInfo culture, object value, Type destType)
 		{
-			// Shows the field's Description text when it has one and otherwise the enum name.
-			FieldInfo fi = _enumType.GetField(Enum.GetName(_enumType, value));
+			// Shows the field's Description text when it has one and otherwise the enum name; a
+			// value that no single field holds, such as combined flags, shows as ToString gives it.
+			string name = Enum.GetName(_enumType, value);
+			if (name == null) return value.ToString();
+			FieldInfo fi = _enumType.GetField(name);
 			DescriptionAttribute dna =
 				(DescriptionAttribute)Attribute.GetCustomAttribute(fi,
 				typeof(DescriptionAttribute));
