@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using Muxer.Utils;
 using Xunit;
@@ -191,6 +192,31 @@ namespace IesEditor.Tests
             yield return new object[] { Bytes(w => { Segment(w, 0x15, new byte[] { 0, 0, 0 }); w.SetBits(0, 8); }) };
         }
 
+        [Fact]
+        public void GetUsingObjectAndPalette_ObjectInEarlierSetOfTheEpoch()
+        {
+            Page page;
+            IesDisplaySet first = SetWithPage(out page);
+            ObjectSegment obj = first.AddNewObject();
+            AddEffect(page.InEffects, obj.ObjectID).Palette_id_ref = 1;
+            IesDisplaySet second = new IesDisplaySet();
+            second.Interactive.Composition.State = CompositionState.Normal;
+            PaletteSegment palette = second.AddNewPalette();
+            palette.PaletteID = 1;
+            Ies ies = new Ies { DisplaySets = new[] { first, second } };
+
+            Assert.True(ies.GetUsingObjectAndPalette(palette, obj));
+        }
+
+        [Fact]
+        public void BitArrayReader_SkipBitsKeepsTheBitOffset()
+        {
+            BitArrayReader reader = new BitArrayReader(new byte[] { 0xAB, 0xCD });
+            reader.GetBits(2);
+            reader.SkipBits(3);
+            Assert.Equal(3UL, reader.GetBits(3));     // bits 5..7 of 10101011
+        }
+
         [Theory]
         [MemberData(nameof(InvalidStreams))]
         public void LoadFromFile_InvalidSegment_ThrowsFormatException(byte[] stream)
@@ -325,6 +351,21 @@ namespace IesEditor.Tests
             Assert.False(identical);
             Assert.Equal(new byte[] { 235, 236 }, Array.ConvertAll(finder.GetUsedPalette(), e => e.id));
         }
+
+        [Fact]
+        public void NeuQuant_LookupStaysInsideASmallerNet()
+        {
+            // A 255-colour run fills the whole colormap; a 16-colour run after it must still
+            // answer with one of its own 16 colours.
+            Type nq = typeof(PaletteFinder).Assembly.GetType("IesEditor.NeuQuant");
+            foreach (int colours in new[] { 255, 16 })
+            {
+                nq.GetMethod("initnet").Invoke(null, new object[] { new byte[4], 4, colours, 1.0 });
+                nq.GetMethod("inxbuild").Invoke(null, null);
+            }
+            Assert.Equal(15, nq.GetMethod("inxsearch").Invoke(null, new object[] { (byte)255, (byte)250, (byte)250, (byte)250 }));
+        }
+
         static Page FirstPage(Ies ies)
         {
             // Page.BackgroundBitmap reaches the Ies through the tree, so a tree is built as a host does.

@@ -178,8 +178,11 @@ namespace IesEditor
 			// array index.
 			if (m_Buttons.Length > 0 && m_Buttons[0].CanPaste(xml))
 			{
+				if (m_Buttons.Length >= 32) throw new Exception("BOG can not contain more then 32 Buttons.");
+				Button pasted = Button.PasteNew(xml);
+				if (pasted == null) return -1;
 				Array.Resize<Button>(ref m_Buttons, m_Buttons.Length + 1);
-				m_Buttons[m_Buttons.Length-1] = Button.PasteNew(xml);
+				m_Buttons[m_Buttons.Length-1] = pasted;
 				// Whatever id holds after the TestNextPasteId scan is appended to the pasted
 				// caption in parentheses. With id left at 2, a pasted Button#1 becomes
 				// Button#1(2).

@@ -307,15 +307,15 @@ namespace IesEditor
         public void SkipBits(int bitsCount)
         {
             int Length = bitsCount / 8;
-            int rem = bitsCount % 8;
-            // Carries into the next byte when the remainder overflows, e.g. offset 6 plus 5 bits
+            int rem = bufferPosAdditional + bitsCount % 8;
+            // Carries into the next byte when the new offset overflows, e.g. offset 6 plus 5 bits
             // moves one byte on to offset 3.
-            if (bufferPosAdditional + rem >= 8)
+            if (rem >= 8)
             {
                 Length++;
-                rem = bufferPosAdditional + rem - 8;
+                rem -= 8;
             }
-            if (bufferPos + Length + (rem==0?0:1) >= buffer.Length) throw new UeofException();
+            if (bufferPos + Length + (rem==0?0:1) > buffer.Length) throw new UeofException();
             bufferPos += Length;
             bufferPosAdditional =(byte)rem;
         }

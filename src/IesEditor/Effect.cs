@@ -218,8 +218,10 @@ namespace IesEditor
             {
                 if (m_Objects.Length >= 2)
                     throw new Exception("Effect can not contain more then two CompositionObjects.");
+                CompositionObject pasted = CompositionObject.PasteNew(xml);
+                if (pasted == null) return -1;
                 Array.Resize<CompositionObject>(ref m_Objects, m_Objects.Length + 1);
-                m_Objects[m_Objects.Length - 1] = CompositionObject.PasteNew(xml);
+                m_Objects[m_Objects.Length - 1] = pasted;
                 int newnum = 2;
                 for (int count = 0; count < m_Objects.Length - 1; count++)
                     TestNextPasteId(m_Objects[count].Caption, m_Objects[m_Objects.Length - 1].Caption + "(", ref newnum);

@@ -458,8 +458,10 @@ namespace IesEditor
                 if (m_Windows.Length >= 2)
                     throw new Exception("Effects can not contain more then two Windows.");
 
+                WindowDesc pasted = WindowDesc.PasteNew(xml);
+                if (pasted == null) return -1;
                 Array.Resize<WindowDesc>(ref m_Windows, m_Windows.Length + 1);
-                m_Windows[m_Windows.Length - 1] = WindowDesc.PasteNew(xml);
+                m_Windows[m_Windows.Length - 1] = pasted;
 
                 // Copy numbering starts at 2. TestNextPasteId, from the base class, updates index
                 // from the captions that start with the pasted caption plus "(", so pasting
@@ -474,8 +476,12 @@ namespace IesEditor
             }
             else if (m_Effects.Length > 0 && m_Effects[0].CanPaste(xml))
             {
+                if (m_Effects.Length >= 128)
+                    throw new Exception("Effects can not contain more then 128 Effects.");
+                Effect pasted = Effect.PasteNew(xml);
+                if (pasted == null) return -1;
                 Array.Resize<Effect>(ref m_Effects, m_Effects.Length + 1);
-                m_Effects[m_Effects.Length - 1] = Effect.PasteNew(xml);
+                m_Effects[m_Effects.Length - 1] = pasted;
 
                 int index = 2;
                 for (int i = 0; i < m_Effects.Length - 1; i++)

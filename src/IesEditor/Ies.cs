@@ -44,9 +44,10 @@ namespace IesEditor
         internal static void OnFindObjectIDEventCall(UInt16 objectID, object Owner) {if (findObjectIDHandlers != null) findObjectIDHandlers(objectID, Owner);}
         #region Правильный ObjectID
         /// <summary>
-        /// Returns false when no display set holds a palette segment with this palette's guid.
-        /// Otherwise it scans a run of display sets starting at that set for a page or effect that
-        /// uses the palette's ID together with the object's ID.
+        /// Returns false when no display set holds a palette segment with this palette's guid, or
+        /// none an object segment with this object's guid. Otherwise it scans a run of display sets
+        /// starting at the earlier of the two sets for a page or effect that uses the palette's ID
+        /// together with the object's ID.
         /// </summary>
         public bool GetUsingObjectAndPalette(PaletteSegment Palette, ObjectSegment Object)
         {
@@ -65,18 +66,18 @@ namespace IesEditor
                     }
             if (PaletteBegin == -1)
                 return false;
-            int PaletteEnd = -1;
-            for (int i = 0; i < DisplaySets.Length && PaletteEnd == -1; i++)
-                for (int j = 0; j < DisplaySets[i].Palettes.Length; j++)
-                    if (DisplaySets[i].Palettes[j].guid == PaletteGuid)
+            int ObjectBegin = -1;
+            for (int i = 0; i < DisplaySets.Length && ObjectBegin == -1; i++)
+                for (int j = 0; j < DisplaySets[i].Objects.Length; j++)
+                    if (DisplaySets[i].Objects[j].guid == ObjectGuid)
                     {
-                        PaletteEnd = i;
+                        ObjectBegin = i;
                         break;
                     }
-            if (PaletteEnd == -1)
+            if (ObjectBegin == -1)
                 return false;
-            int Begin = Math.Min(PaletteBegin, PaletteEnd);
-            int End = Math.Max(PaletteBegin, PaletteEnd);
+            int Begin = Math.Min(PaletteBegin, ObjectBegin);
+            int End = Math.Max(PaletteBegin, ObjectBegin);
             //Если между кадрами есть кадры, до конечного кадра включительно
             for (int i = Begin + 1; i <= End; i++)
                 if (DisplaySets[i].Interactive.Composition.State != CompositionState.Normal)
@@ -336,8 +337,10 @@ namespace IesEditor
         /// </summary>
         public int Paste(string xml)
         {
+            IesDisplaySet pasted = InteractiveSegment.PasteNew(xml);
+            if (pasted == null) return -1;
             Array.Resize(ref m_DisplaySets, m_DisplaySets.Length + 1);
-            m_DisplaySets[m_DisplaySets.Length - 1] = InteractiveSegment.PasteNew(xml);
+            m_DisplaySets[m_DisplaySets.Length - 1] = pasted;
             // k starts at 2 and goes by reference through TestNextPasteId with the pasted caption
             // plus "(" as prefix. The final k is appended in parentheses, as in "Name(2)".
             int k = 2;
@@ -399,8 +402,9 @@ namespace IesEditor
         public static Ies LoadFromXML(string fileName, string originalImages)
         {
             XmlReader reader = new XmlTextReader(fileName);
-            Ies ies = (Ies)xmlSerializer.Deserialize(reader);
-            reader.Close();
+            Ies ies;
+            try { ies = (Ies)xmlSerializer.Deserialize(reader); }
+            finally { reader.Close(); }
             ies.OriginalImages.Load(originalImages);
             return ies;
         }
@@ -417,18 +421,22 @@ namespace IesEditor
             WriterSettings.IndentChars = "\t";
             WriterSettings.Encoding = new System.Text.UTF8Encoding();
             FileStream fs = new FileStream(fileName, FileMode.Create, FileAccess.Write, FileShare.None);
-            BufferedStream bs = new BufferedStream(fs, 1 << 16);
-            XmlWriter writer = XmlWriter.Create(bs, WriterSettings);
-            XmlSerializerNamespaces ns = new XmlSerializerNamespaces();
-            // Mapping the empty prefix to the empty namespace keeps the serializer from adding its
-            // default xsi and xsd declarations to the root element.
-            ns.Add(string.Empty, string.Empty);
-            xmlSerializer.Serialize(writer, this, ns);
-            // Closed from the writer outward, so the XML is flushed into the buffer and the buffer
-            // into the file before the file is closed.
-            writer.Close();
-            bs.Close();
-            fs.Close();
+            try
+            {
+                BufferedStream bs = new BufferedStream(fs, 1 << 16);
+                XmlWriter writer = XmlWriter.Create(bs, WriterSettings);
+                XmlSerializerNamespaces ns = new XmlSerializerNamespaces();
+                // Mapping the empty prefix to the empty namespace keeps the serializer from adding
+                // its default xsi and xsd declarations to the root element.
+                ns.Add(string.Empty, string.Empty);
+                xmlSerializer.Serialize(writer, this, ns);
+                // Closed from the writer outward, so the XML is flushed into the buffer and the
+                // buffer into the file before the file is closed; the file is closed even when
+                // the write fails.
+                writer.Close();
+                bs.Close();
+            }
+            finally { fs.Close(); }
             OriginalImages.Save(fileName + ".images\\");
         }
 

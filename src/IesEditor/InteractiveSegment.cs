@@ -133,8 +133,11 @@ namespace IesEditor
 			// A page paste is validated through the first existing page, as Page does for BOGs.
 			if (InterData.m_Pages.Length > 0 && InterData.m_Pages[0].CanPaste(xml))
 			{
+				if (InterData.m_Pages.Length >= 255) throw new Exception("Display set can not contain more then 255 Pages.");
+				Page pasted = Page.PasteNew(xml);
+				if (pasted == null) return -1;
 				Array.Resize<Page>(ref InterData.m_Pages, InterData.m_Pages.Length + 1);
-				InterData.m_Pages[InterData.m_Pages.Length-1] = Page.PasteNew(xml);
+				InterData.m_Pages[InterData.m_Pages.Length-1] = pasted;
 				int id=2;
 				for (int i=0; i<InterData.m_Pages.Length-1; i++)
 					TestNextPasteId(InterData.m_Pages[i].Caption, InterData.m_Pages[InterData.m_Pages.Length-1].Caption +"(", ref id);

@@ -188,8 +188,11 @@ namespace IesEditor
 			// must exist. The result is a tree position: the array index plus 3.
 			if (m_BOGs.Length > 0 && m_BOGs[0].CanPaste(xml))
 			{
+				if (m_BOGs.Length >= 255) throw new Exception("Page can not contain more then 255 BOGs.");
+				BOG pasted = BOG.PasteNew(xml);
+				if (pasted == null) return -1;
 				Array.Resize<BOG>(ref m_BOGs, m_BOGs.Length + 1);
-				m_BOGs[m_BOGs.Length-1] = BOG.PasteNew(xml);
+				m_BOGs[m_BOGs.Length-1] = pasted;
 				// The suffix is built as in BOG.Paste, so a pasted BOG#2 with id left at 2 becomes
 				// BOG#2(2).
 				int id=2;

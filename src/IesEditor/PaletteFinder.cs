@@ -261,7 +261,8 @@ namespace IesEditor
                 gfx.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
                 gfx.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
                 gfx.PixelOffsetMode = System.Drawing.Drawing2D.PixelOffsetMode.HighQuality;
-                gfx.DrawImage(bitmap, 0, 0);
+                gfx.DrawImage(bitmap, 0, 0, bitmap.Width, bitmap.Height);
+                gfx.Dispose();
             }
             var rect = new Rectangle(0, 0, bmp.Width, bmp.Height);
             var imgData = bmp.LockBits(rect, ImageLockMode.ReadOnly, bmp.PixelFormat);
@@ -346,6 +347,7 @@ namespace IesEditor
                 crog = rng;
                 cror = rnr;
             }
+            if (bmp != bitmap) bmp.Dispose();
             return ret;
         }
 
@@ -622,12 +624,12 @@ namespace IesEditor
                     startpos = i;
                 }
             }
-            // The final midpoint and the fill above it are based on maxnetpos, 254.
-            netindex[previouscol] = (startpos + maxnetpos) >> 1;
+            // The final midpoint and the fill above it are based on the last neuron in use.
+            netindex[previouscol] = (startpos + netsize - 1) >> 1;
             j = previouscol + 1;
             while (j < radbias)
             {
-                netindex[j] = maxnetpos;
+                netindex[j] = netsize - 1;
                 j = j + 1;
             }
         }
@@ -863,8 +865,8 @@ namespace IesEditor
         /// <summary>
         /// Diffuses error over all four bytes, alpha included, with 7/16 right, 3/16 below-left,
         /// 5/16 below and 1/16 below-right. Each pixel is looked up after the earlier shares have
-        /// been added into picture, so the values in picture change during the scan. Shares that
-        /// would fall outside the image are dropped.
+        /// been added into a copy of picture, so picture itself stays as given. Shares that would
+        /// fall outside the image are dropped.
         /// </summary>
         public static byte[] getdithering256argb(byte[] picture, int width, int height)
         {
@@ -878,7 +880,7 @@ namespace IesEditor
                 for (int x = 0; x < width; ++x)
                 {
                     int indx = ((y * width + x) << 2);
-                    nq_colormap pal_col = get_palette_color(picture[indx + 3], picture[indx + 2], picture[indx + 1], picture[indx+0]);
+                    nq_colormap pal_col = get_palette_color(img[indx + 3], img[indx + 2], img[indx + 1], img[indx+0]);
 
                     ret[indx + 0] = pal_col.r;
                     ret[indx + 1] = pal_col.g;
@@ -887,26 +889,26 @@ namespace IesEditor
 
                     // Here the error is original minus chosen and is added to the neighbours, the
                     // opposite sign from PaletteFinder with the same effect.
-                    quant_error[0] = picture[indx + 0] - ret[indx + 0];
-                    quant_error[1] = picture[indx + 1] - ret[indx + 1];
-                    quant_error[2] = picture[indx + 2] - ret[indx + 2];
-                    quant_error[3] = picture[indx + 3] - ret[indx + 3];
+                    quant_error[0] = img[indx + 0] - ret[indx + 0];
+                    quant_error[1] = img[indx + 1] - ret[indx + 1];
+                    quant_error[2] = img[indx + 2] - ret[indx + 2];
+                    quant_error[3] = img[indx + 3] - ret[indx + 3];
 
                     if (x + 1 < width)
                     {
-                        add_color(picture, y * width + x + 1, quant_error, 7.0f/16);
+                        add_color(img, y * width + x + 1, quant_error, 7.0f/16);
                     }
                     if (x - 1 >= 0 && y + 1 < height)
                     {
-                        add_color(picture, (y + 1) * width + x - 1, quant_error, 3.0f/16);
+                        add_color(img, (y + 1) * width + x - 1, quant_error, 3.0f/16);
                     }
                     if (y + 1 < height)
                     {
-                        add_color(picture, (y+1) * width + x, quant_error, 5.0f / 16);
+                        add_color(img, (y+1) * width + x, quant_error, 5.0f / 16);
                     }
                     if (y + 1 < height && x + 1 < width)
                     {
-                        add_color(picture, (y + 1) * width + x + 1, quant_error, 1.0f / 16);
+                        add_color(img, (y + 1) * width + x + 1, quant_error, 1.0f / 16);
                     }
 
                 }
@@ -1185,6 +1187,7 @@ namespace IesEditor
                 var bArr = new int[imgSize]; //bgra(yes! this order)
                 System.Runtime.InteropServices.Marshal.Copy(p, bArr, 0, imgSize);
                 bmp32bit.UnlockBits(imgData);
+                bmp32bit.Dispose();
 
                 rect = new Rectangle(0, 0, bmp32bit2.Width, bmp32bit2.Height);
                 imgData = bmp32bit2.LockBits(rect, ImageLockMode.WriteOnly, bmp32bit2.PixelFormat);
@@ -1211,6 +1214,7 @@ namespace IesEditor
                 var bArr = new int[imgSize]; //bgra(yes! this order)
                 System.Runtime.InteropServices.Marshal.Copy(p, bArr, 0, imgSize);
                 bmp32bit.UnlockBits(imgData);
+                bmp32bit.Dispose();
 
                 Bitmap bmp32bit_right = value.Clone(new Rectangle(0, value.Height - 1, value.Width, 1), System.Drawing.Imaging.PixelFormat.Format32bppArgb);
 
@@ -1222,6 +1226,7 @@ namespace IesEditor
                 var bArrr = new int[imgSizer]; //bgra(yes! this order)
                 System.Runtime.InteropServices.Marshal.Copy(pr, bArrr, 0, imgSizer);
                 bmp32bit_right.UnlockBits(imgDatar);
+                bmp32bit_right.Dispose();
 
                 // The last row follows the others, so the row order is kept.
                 int[] bArrarr = new int[imgSize + imgSizer];
