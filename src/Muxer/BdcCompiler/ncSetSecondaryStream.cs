@@ -8,7 +8,6 @@
  */
 using System;
 using System.Collections.Generic;
-using System.Windows.Forms;
 using static Muxer.BdcCompiler.HDMVCompiler;
 using static Muxer.BdcCompiler.MultyParamsParser;
 
@@ -22,7 +21,7 @@ namespace Muxer.BdcCompiler
 	/// </summary>
 	internal class ncSetSecondaryStream : HDMVCommand
 	{
-		private bool Secondary_Viseo_flag
+		private bool Secondary_Video_flag
 		{
 			get
 			{
@@ -153,7 +152,7 @@ namespace Muxer.BdcCompiler
 			if (Secondary_Video_size_flag) {
 				res += " VideoSize:0x" + Secondary_Video_size.ToString("X1");
 			}
-			if (Secondary_Viseo_flag) {
+			if (Secondary_Video_flag) {
 				res += " Video:";
 				// IFlag1 set prints the plain byte; otherwise the twelve-bit value is printed in
 				// brackets.
@@ -244,47 +243,47 @@ namespace Muxer.BdcCompiler
 					return false;
 			}
 			bool VideoSize_set = parsedArguments.ContainsKey("VideoSize:");
-			bool VideoSize_immed = false;
+			bool VideoSize_IsReg = false;
 			UInt32 VideoSize_val = 0;
 			bool Video_set = parsedArguments.ContainsKey("Video:");
-			bool Video_immed = false;
+			bool Video_IsReg = false;
 			UInt32 Video_val = 0;
 			bool Audio_set = parsedArguments.ContainsKey("Audio:");
-			bool Audio_immed = false;
+			bool Audio_IsReg = false;
 			UInt32 Audio_val = 0;
 			// If both PiP keys appear, Valid:On wins, because PiP_PG_textST_valid tests only that
 			// key and GetValue then reads it.
 			bool PiP_PG_textST_set = parsedArguments.ContainsKey("PiP_PG_textST(Valid:On):") || parsedArguments.ContainsKey("PiP_PG_textST(Valid:Off):");
 			bool PiP_PG_textST_valid = parsedArguments.ContainsKey("PiP_PG_textST(Valid:On):");
-			bool PiP_PG_textST_immed = false;
+			bool PiP_PG_textST_IsReg = false;
 			UInt32 PiP_PG_textST_val = 0;
 			// All values are fetched and their kinds compared before any word is written.
 			if (VideoSize_set) {
-				if (!MultyParamsParser.GetValue("VideoSize:", "VideoSize", out VideoSize_immed, out VideoSize_val, parsedArguments, errors))
+				if (!MultyParamsParser.GetValue("VideoSize:", "VideoSize", out VideoSize_IsReg, out VideoSize_val, parsedArguments, errors))
 					return false;
 			}
 			if (Video_set) {
-				if (!MultyParamsParser.GetValue("Video:", "Video", out Video_immed, out Video_val, parsedArguments, errors))
+				if (!MultyParamsParser.GetValue("Video:", "Video", out Video_IsReg, out Video_val, parsedArguments, errors))
 					return false;
 			}
 			if (Audio_set) {
-				if (!MultyParamsParser.GetValue("Audio:", "Audio", out Audio_immed, out Audio_val, parsedArguments, errors))
+				if (!MultyParamsParser.GetValue("Audio:", "Audio", out Audio_IsReg, out Audio_val, parsedArguments, errors))
 					return false;
 			}
 			if (PiP_PG_textST_set) {
 				if (PiP_PG_textST_valid) {
-					if (!MultyParamsParser.GetValue("PiP_PG_textST(Valid:On):", "PiP_PG_textST", out PiP_PG_textST_immed, out PiP_PG_textST_val, parsedArguments, errors))
+					if (!MultyParamsParser.GetValue("PiP_PG_textST(Valid:On):", "PiP_PG_textST", out PiP_PG_textST_IsReg, out PiP_PG_textST_val, parsedArguments, errors))
 						return false;
 				} else {
-					if (!MultyParamsParser.GetValue("PiP_PG_textST(Valid:Off):", "PiP_PG_textST", out PiP_PG_textST_immed, out PiP_PG_textST_val, parsedArguments, errors))
+					if (!MultyParamsParser.GetValue("PiP_PG_textST(Valid:Off):", "PiP_PG_textST", out PiP_PG_textST_IsReg, out PiP_PG_textST_val, parsedArguments, errors))
 						return false;
 				}
 			}
 			if (Audio_set) {
 				// ^ binds tighter than &&, so this fires only when both are given and exactly one
-				// is immed. Audio and PiP share command-code bit 0x00400000 below, so mixed kinds
+				// is a register. Audio and PiP share command-code bit 0x00400000 below, so mixed kinds
 				// could not be encoded; the later of the two positions is reported.
-				if (PiP_PG_textST_set && Audio_immed ^ PiP_PG_textST_immed) {
+				if (PiP_PG_textST_set && Audio_IsReg ^ PiP_PG_textST_IsReg) {
 					if (PiP_PG_textST_valid) {
 						errors.Add(new CompileError(String.Format(CompileError.ceArgumentsMustBeOneType, "Audio", "PiP_PG_textST"), Math.Max(parsedArguments["Audio:"].Position, parsedArguments["PiP_PG_textST(Valid:On):"].Position)));
 					} else {
@@ -297,17 +296,17 @@ namespace Muxer.BdcCompiler
 			// Only the command code is reset here; the argument words are only ORed into from here
 			// on.
 			m_CommandCode = DefaultCode;
-			if (Video_set && !Video_immed)
+			if (Video_set && !Video_IsReg)
 				m_CommandCode |= 0x00800000;
 			// && binds tighter than ||, so the bit is set when audio or PiP, either one, is given
-			// in non-immed form.
-			if (Audio_set && !Audio_immed || PiP_PG_textST_set && !PiP_PG_textST_immed)
+			// as a literal.
+			if (Audio_set && !Audio_IsReg || PiP_PG_textST_set && !PiP_PG_textST_IsReg)
 				m_CommandCode |= 0x00400000;
 			if (VideoSize_set) {
 				m_DestinationArgument |= 0x00800000;
-				// VideoSize must be a non-immed value of exactly 0 or 15; for 15 the word gains
+				// VideoSize must be a literal of exactly 0 or 15; for 15 the word gains
 				// 0x00800000 | 0x000F0000.
-				if (VideoSize_immed == false && (VideoSize_val == 0 || VideoSize_val == 15)) {
+				if (VideoSize_IsReg == false && (VideoSize_val == 0 || VideoSize_val == 15)) {
 					m_DestinationArgument |= VideoSize_val << 16;
 				} else {
 					errors.Add(new CompileError(String.Format(CompileError.ceValueCanBeOnly, "\"0\" or \"15\""), parsedArguments["VideoSize:"].Position));
@@ -322,9 +321,8 @@ namespace Muxer.BdcCompiler
 					m_DestinationArgument |= 0x40000000;
 				}
 				m_DestinationArgument |= 0x80000000;
-				// A value GetValue reports as immed may reach 0x0fff; otherwise it must fit in a
-				// byte.
-				if (Video_immed == true) {
+				// A register index may reach 0x0fff; a literal must fit in a byte.
+				if (Video_IsReg == true) {
 					if (Video_val > 0x0fff) {
 						errors.Add(new CompileError(String.Format(CompileError.ceBigValue, 0x0fff), parsedArguments["Video:"].Position));
 						return false;
@@ -345,7 +343,7 @@ namespace Muxer.BdcCompiler
 			}
 			if (Audio_set) {
 				m_SourceArgument |= 0x80000000;
-				if (Audio_immed == true) {
+				if (Audio_IsReg == true) {
 					if (Audio_val > 0x0fff) {
 						errors.Add(new CompileError(String.Format(CompileError.ceBigValue, 0x0fff), parsedArguments["Audio:"].Position));
 						return false;

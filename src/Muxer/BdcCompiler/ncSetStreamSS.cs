@@ -7,7 +7,6 @@
  */
 using System;
 using System.Collections.Generic;
-using System.Windows.Forms;
 using static Muxer.BdcCompiler.HDMVCompiler;
 using static Muxer.BdcCompiler.MultyParamsParser;
 
@@ -196,49 +195,49 @@ namespace Muxer.BdcCompiler
 					return false;
 			}
 			bool Audio_set = parsedArguments.ContainsKey("Audio:");
-			bool Audio_immed = false;
+			bool Audio_IsReg = false;
 			UInt32 Audio_val = 0;
 			bool PG_textST_Alignment_set = parsedArguments.ContainsKey("PG_textST_Alignment:");
-			bool PG_textST_Alignment_immed = false;
+			bool PG_textST_Alignment_IsReg = false;
 			UInt32 PG_textST_Alignment_val = 0;
 			bool PG_textST_set = parsedArguments.ContainsKey("PG_textST:");
-			bool PG_textST_immed = false;
+			bool PG_textST_IsReg = false;
 			UInt32 PG_textST_val = 0;
 			bool IG_set = parsedArguments.ContainsKey("IG:");
-			bool IG_immed = false;
+			bool IG_IsReg = false;
 			UInt32 IG_val = 0;
 			bool Angle_set = parsedArguments.ContainsKey("Angle:");
-			bool Angle_immed = false;
+			bool Angle_IsReg = false;
 			UInt32 Angle_val = 0;
 			if (Audio_set)
 			{
-				if (!MultyParamsParser.GetValue("Audio:", "Audio", out Audio_immed, out Audio_val, parsedArguments, errors))
+				if (!MultyParamsParser.GetValue("Audio:", "Audio", out Audio_IsReg, out Audio_val, parsedArguments, errors))
 					return false;
 			}
 			if (PG_textST_Alignment_set)
 			{
-				if (!MultyParamsParser.GetValue("PG_textST_Alignment:", "PG_textST_Alignment", out PG_textST_Alignment_immed, out PG_textST_Alignment_val, parsedArguments, errors))
+				if (!MultyParamsParser.GetValue("PG_textST_Alignment:", "PG_textST_Alignment", out PG_textST_Alignment_IsReg, out PG_textST_Alignment_val, parsedArguments, errors))
 					return false;
 			}
 			if (PG_textST_set)
 			{
-				if (!MultyParamsParser.GetValue("PG_textST:", "PG_textST", out PG_textST_immed, out PG_textST_val, parsedArguments, errors))
+				if (!MultyParamsParser.GetValue("PG_textST:", "PG_textST", out PG_textST_IsReg, out PG_textST_val, parsedArguments, errors))
 					return false;
 			}
 			if (IG_set)
 			{
-				if (!MultyParamsParser.GetValue("IG:", "IG", out IG_immed, out IG_val, parsedArguments, errors))
+				if (!MultyParamsParser.GetValue("IG:", "IG", out IG_IsReg, out IG_val, parsedArguments, errors))
 					return false;
 			}
 			if (Angle_set)
 			{
-				if (!MultyParamsParser.GetValue("Angle:", "Angle", out Angle_immed, out Angle_val, parsedArguments, errors))
+				if (!MultyParamsParser.GetValue("Angle:", "Angle", out Angle_IsReg, out Angle_val, parsedArguments, errors))
 					return false;
 			}
 
-			// An alignment reported as immed is refused, so alignment is always packed as a plain
+			// An alignment given as a register is refused, so alignment is always packed as a plain
 			// value from 0 to 3 below.
-			if (PG_textST_Alignment_immed)
+			if (PG_textST_Alignment_IsReg)
 			{
 				errors.Add(new CompileError(String.Format(CompileError.ceMustBeImmediateValue, "PG_textST_Alignment", this.Command), parsedArguments["PG_textST_Alignment:"].Position));
 				return false;
@@ -246,8 +245,8 @@ namespace Muxer.BdcCompiler
 			if (Audio_set)
 			{
 				// ^ binds tighter than &&, so this fires only when both are given and exactly one
-				// is immed; the later of the two positions is reported.
-				if (PG_textST_set && Audio_immed ^ PG_textST_immed)
+				// is a register; the later of the two positions is reported.
+				if (PG_textST_set && Audio_IsReg ^ PG_textST_IsReg)
 				{
 					errors.Add(new CompileError(String.Format(CompileError.ceArgumentsMustBeOneType, "Audio", "PG_textST"), Math.Max(parsedArguments["Audio:"].Position, parsedArguments["PG_textST:"].Position)));
 					return false;
@@ -255,7 +254,7 @@ namespace Muxer.BdcCompiler
 			}
 			if (IG_set)
 			{
-				if (Angle_set && IG_immed ^ Angle_immed)
+				if (Angle_set && IG_IsReg ^ Angle_IsReg)
 				{
 					errors.Add(new CompileError(String.Format(CompileError.ceArgumentsMustBeOneType, "IG", "Angle"), Math.Max(parsedArguments["IG:"].Position, parsedArguments["Angle:"].Position)));
 					return false;
@@ -268,16 +267,16 @@ namespace Muxer.BdcCompiler
 			}
 			// Audio and PG_textST share bit 0x00800000, and IG and Angle share 0x00400000, which
 			// is why each pair had to be of one kind.
-			if (Audio_set && !Audio_immed || PG_textST_set && !PG_textST_immed)
+			if (Audio_set && !Audio_IsReg || PG_textST_set && !PG_textST_IsReg)
 				m_CommandCode |= 0x00800000;
-			if (IG_set && !IG_immed || Angle_set && !Angle_immed)
+			if (IG_set && !IG_IsReg || Angle_set && !Angle_IsReg)
 				m_CommandCode |= 0x00400000;
 			// Flag bits are ORed in before the range checks, so a false return here leaves the
 			// words partly built.
 			if (Audio_set)
 			{
 				m_DestinationArgument |= 0x80000000;
-				if (Audio_immed == true)
+				if (Audio_IsReg == true)
 				{
 					if (Audio_val > 0x0fff)
 					{
@@ -305,8 +304,8 @@ namespace Muxer.BdcCompiler
 			if (PG_textST_set)
 			{
 				m_DestinationArgument |= 0x00008000;
-				// PG_textST is limited to 0x0fff in either kind, while audio, IG and angle in
-				// non-immed form must fit a byte.
+				// PG_textST is limited to 0x0fff in either kind, while audio, IG and angle as
+				// literals must fit a byte.
 				if (PG_textST_val > 0x0fff)
 				{
 					errors.Add(new CompileError(String.Format(CompileError.ceBigValue, 0x0fff), parsedArguments["PG_textST:"].Position));
@@ -334,7 +333,7 @@ namespace Muxer.BdcCompiler
 			if (IG_set)
 			{
 				m_SourceArgument |= 0x80000000;
-				if (IG_immed == true)
+				if (IG_IsReg == true)
 				{
 					if (IG_val > 0x0fff)
 					{
@@ -363,7 +362,7 @@ namespace Muxer.BdcCompiler
 			if (Angle_set)
 			{
 				m_SourceArgument |= 0x00008000;
-				if (Angle_immed == true)
+				if (Angle_IsReg == true)
 				{
 					if (Angle_val > 0x0fff)
 					{
