@@ -6,15 +6,15 @@ namespace Muxer.BdcCompiler
         {
             get
             {
-                return m_Optiond;
+                return m_Options;
             }
             set
             {
-                m_Optiond = value;
+                m_Options = value;
             }
         }
         
-        private DecompileOptions m_Optiond = new DecompileOptions();
+        private DecompileOptions m_Options = new DecompileOptions();
 
         public NCLabels Labels
         {

@@ -391,8 +391,7 @@ namespace Muxer.BdcCompiler
         {
             string Keyword;
 
-            // 3: player status register keyword
-            if (HDMVCompiler.KeyWords.KeyWordType(value, out Keyword) == 3)
+            if (HDMVCompiler.KeyWords.KeyWordType(value, out Keyword) == (int)HDMVCompiler.KeyWordsTree.CharTreeNode.KeyWordType.SystemRegister)
             {
                 // Accepts the bare name or the name with its number in parentheses, both giving
                 // the same index; CharacteristicTextCapability is accepted only with its number.
@@ -961,8 +960,7 @@ namespace Muxer.BdcCompiler
 
             string Keyword;
             
-            // 2: comparison operator keyword
-            if (HDMVCompiler.KeyWords.KeyWordType(Arguments[1].Text, out Keyword) != 2)
+            if (HDMVCompiler.KeyWords.KeyWordType(Arguments[1].Text, out Keyword) != (int)HDMVCompiler.KeyWordsTree.CharTreeNode.KeyWordType.Comparison)
             {
                 // A middle token that is not an operator keyword is reported, but the operands are
                 // still checked.

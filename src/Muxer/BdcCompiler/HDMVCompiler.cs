@@ -17,7 +17,7 @@ namespace Muxer.BdcCompiler
         /// Case-insensitive keyword classifier. It is a trie of the words in InitialKeyWords whose
         /// child slots are reached through a char map rather than by raw char, so the upper-case
         /// and lower-case forms of a letter share a slot. KeyWordType reports which group of
-        /// InitialKeyWords a whole token belongs to, or 10 for a number.
+        /// InitialKeyWords a whole token belongs to, or Number for a number.
         /// </summary>
         internal class KeyWordsTree
         {
@@ -42,7 +42,7 @@ namespace Muxer.BdcCompiler
             {
                 /// <summary>
                 /// Values 0 to 6 equal the position of each group in InitialKeyWords, because
-                /// BuildCharTree casts the group index to this type. Number matches the 10 that
+                /// BuildCharTree casts the group index to this type. Number is what
                 /// KeyWordsTree.KeyWordType returns for numbers; BuildCharTree only stores groups 0
                 /// to 6.
                 /// </summary>
@@ -325,7 +325,7 @@ namespace Muxer.BdcCompiler
             };
 
             /// <summary>
-            /// Numbers are tested before the trie, so a numeric token returns 10 and leaves
+            /// Numbers are tested before the trie, so a numeric token returns Number and leaves
             /// originalValue null. A keyword returns its group index and listed spelling, and
             /// anything else returns -1.
             /// </summary>
@@ -334,7 +334,7 @@ namespace Muxer.BdcCompiler
                 originalValue = null;
                 if (IsNumber(value, startIndex, length))
                 {
-                    return 10;
+                    return (int)CharTreeNode.KeyWordType.Number;
                 }
                 CharTreeNode node = CharTree.Test(value, startIndex, length);
                 if (node == null)
@@ -402,7 +402,7 @@ namespace Muxer.BdcCompiler
             {
                 if (obj is CompileError)
                 {
-                    return (int)Position - ((CompileError)obj).Position;
+                    return Position - ((CompileError)obj).Position;
                 }
                 else
                 {
@@ -440,7 +440,7 @@ namespace Muxer.BdcCompiler
         /// </summary>
         public enum CompilationType { MovieObject, ICS };
 
-        public static uint[] Compile(string value, CompilationType compilationType, out List<CompileError> errors, out string debugTest)
+        public static uint[] Compile(string value, CompilationType compilationType, out List<CompileError> errors, out string debugText)
         {
             errors = new List<CompileError>();
             Dictionary<string, int> Labels;
@@ -491,12 +491,12 @@ namespace Muxer.BdcCompiler
             errors.Sort();
             if (errors.Count > 0)
             {
-                debugTest = ErrorsToString(errors, value);
+                debugText = ErrorsToString(errors, value);
             }
             else
             {
                 code = HDMVCommandsToCode(allcommands);
-                debugTest = HDMVDecompiler.Decompile(code);
+                debugText = HDMVDecompiler.Decompile(code);
             }
             return code;
         }
@@ -530,10 +530,9 @@ namespace Muxer.BdcCompiler
         public static Point PosToLnCol(string value, int position)
         {
             Point p = new Point(0, 0);
-            string str = value;
             for (int i = 0; i < position; i++)
             {
-                if (str[i] == '\n')
+                if (value[i] == '\n')
                 {
                     p.X++;
                     p.Y = 0;

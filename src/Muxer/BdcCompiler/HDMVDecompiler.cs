@@ -23,18 +23,18 @@ namespace Muxer.BdcCompiler
             for (int i = 0; i < Codes.Length / 3; i++)
                 commands.Add(HDMVCommand.New(Codes[3 * i], Codes[3 * i + 1], Codes[3 * i + 2], decompileData));
 
-            HDMVCommand[] Command = commands.ToArray();
+            HDMVCommand[] Commands = commands.ToArray();
 
             // Labels are set after all commands exist; the commands see them through the shared
             // instance when ToString runs below.
-            if (Options.MakeLabels) decompileData.Labels = new NCLabels(Command, Options.SortLabels );
+            if (Options.MakeLabels) decompileData.Labels = new NCLabels(Commands, Options.SortLabels );
 
             StringBuilder sb = new StringBuilder();
             
-            for (int i = 0; i < Command.Length; i++)
+            for (int i = 0; i < Commands.Length; i++)
             {
                 sb.Append(decompileData.Labels.GetLabelString( (uint)i ) + 
-                    Command[i].ToString() + '\n');
+                    Commands[i].ToString() + '\n');
             }
 
             // Removes the newline left after the last command.
