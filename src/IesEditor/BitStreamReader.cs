@@ -266,8 +266,7 @@ namespace IesEditor
 
         public override ulong GetBits(byte count)
         {
-            UInt64 res = GetBufferBits(count);
-            return res;
+            return GetBufferBits(count);
         }
         public bool Eof { get { return bufferPos >= buffer.Length; } }
 

@@ -106,12 +106,12 @@ namespace IesEditor
             XmlWriterSettings xmlWriterSettings = new XmlWriterSettings();
             xmlWriterSettings.Indent = true;
             xmlWriterSettings.IndentChars = "\t";
-            xmlWriterSettings.Encoding = (Encoding)new UnicodeEncoding();
+            xmlWriterSettings.Encoding = new UnicodeEncoding();
             StringBuilder sb = new StringBuilder();
             XmlWriter xmlWriter = XmlWriter.Create(sb, xmlWriterSettings);
             XmlSerializerNamespaces ns = new XmlSerializerNamespaces();
             ns.Add(string.Empty, string.Empty);
-            xmlSerializer.Serialize(xmlWriter, (object)this, ns);
+            xmlSerializer.Serialize(xmlWriter, this, ns);
             // Closing flushes the writer into the StringBuilder; reading sb before this step could
             // return incomplete XML.
             xmlWriter.Close();
@@ -125,7 +125,7 @@ namespace IesEditor
         /// </summary>
         public bool CanPaste(string text)
         {
-            XmlTextReader xmlReader = new XmlTextReader((Stream)new MemoryStream(Encoding.Unicode.GetBytes(text)));
+            XmlTextReader xmlReader = new XmlTextReader(new MemoryStream(Encoding.Unicode.GetBytes(text)));
             // With no resolver, external resources named in pasted text, such as a DTD, are not
             // fetched while reading.
             xmlReader.XmlResolver = null;
@@ -153,7 +153,7 @@ namespace IesEditor
         /// </summary>
         public static WindowDesc PasteNew(string xml)
         {
-            XmlTextReader xmlReader = new XmlTextReader((Stream)new MemoryStream(Encoding.Unicode.GetBytes(xml)));
+            XmlTextReader xmlReader = new XmlTextReader(new MemoryStream(Encoding.Unicode.GetBytes(xml)));
             xmlReader.XmlResolver = null;
             try
             {
@@ -262,7 +262,7 @@ namespace IesEditor
             int numberOfWindows = (byte)br.GetBits(8);
             // Array.Resize keeps the array object in this field at the new length; every slot is
             // then overwritten by the loop below.
-            Array.Resize(ref m_Windows, (int)numberOfWindows);
+            Array.Resize(ref m_Windows, numberOfWindows);
             for (int i = 0; i < numberOfWindows; i++)
             {
                 Windows[i] = new WindowDesc().Demux(br);
@@ -270,7 +270,7 @@ namespace IesEditor
             }
 
             int numberOfEffects = (byte)br.GetBits(8);
-            Array.Resize(ref m_Effects, (int)numberOfEffects);
+            Array.Resize(ref m_Effects, numberOfEffects);
             for (int i = 0; i < numberOfEffects; i++)
             {
                 Effects[i] = new Effect().Demux(br);
@@ -702,7 +702,7 @@ namespace IesEditor
             //Read whole commandlist into buffer
             int numberOfCommands = (ushort)br.GetBits(16);
             // The 16-bit count allows up to 65535 commands of 12 bytes each.
-            Array.Resize(ref m_Commands, (int)numberOfCommands);
+            Array.Resize(ref m_Commands, numberOfCommands);
             for (int i = 0; i < numberOfCommands; i++)
                 Commands[i] = new Command().Demux(br);
 
@@ -768,12 +768,12 @@ namespace IesEditor
             XmlWriterSettings xmlWriterSettings = new XmlWriterSettings();
             xmlWriterSettings.Indent = true;
             xmlWriterSettings.IndentChars = "\t";
-            xmlWriterSettings.Encoding = (Encoding)new UnicodeEncoding();
+            xmlWriterSettings.Encoding = new UnicodeEncoding();
             StringBuilder sb = new StringBuilder();
             XmlWriter xmlWriter = XmlWriter.Create(sb, xmlWriterSettings);
             XmlSerializerNamespaces ns = new XmlSerializerNamespaces();
             ns.Add(string.Empty, string.Empty);
-            xmlSerializer.Serialize(xmlWriter, (object)this, ns);
+            xmlSerializer.Serialize(xmlWriter, this, ns);
             xmlWriter.Close();
             return sb.ToString();
         }
@@ -784,7 +784,7 @@ namespace IesEditor
         /// </summary>
         public bool CanPaste(string text)
         {
-            XmlTextReader xmlReader = new XmlTextReader((Stream)new MemoryStream(Encoding.Unicode.GetBytes(text)));
+            XmlTextReader xmlReader = new XmlTextReader(new MemoryStream(Encoding.Unicode.GetBytes(text)));
             xmlReader.XmlResolver = null;
             try
             {
@@ -810,7 +810,7 @@ namespace IesEditor
         /// </summary>
         public static Button PasteNew(string xml)
         {
-            XmlTextReader xmlReader = new XmlTextReader((Stream)new MemoryStream(Encoding.Unicode.GetBytes(xml)));
+            XmlTextReader xmlReader = new XmlTextReader(new MemoryStream(Encoding.Unicode.GetBytes(xml)));
             xmlReader.XmlResolver = null;
             try
             {

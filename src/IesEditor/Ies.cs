@@ -214,7 +214,7 @@ namespace IesEditor
         [XmlAttribute, Browsable(false)]
         public string ProgramName { get { return "AldaRex IGEditor"; } set { } }
         [XmlAttribute, Browsable(false)]
-        public string ProjectFormatVersion { get { return "1.0.1.315"; } set { ; } }
+        public string ProjectFormatVersion { get { return "1.0.1.315"; } set { } }
         [Browsable(false)]
         public string PESFileName { get; set; }
         #endregion

@@ -530,7 +530,7 @@ namespace IesEditor
 
             PaletteSegment value = new PaletteSegment();
             value.Caption = "Palette#" + caption;
-            value.PaletteID = (byte)newPalID;
+            value.PaletteID = newPalID;
             value.Entries = new PaletteEntry[236];
             for (byte i = 0; i <= 15; i++)
             {

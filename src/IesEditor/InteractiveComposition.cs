@@ -107,8 +107,8 @@ namespace IesEditor
 			// The first 24 bits are read and thrown away. After the two 1-bit flags, another 6
 			// bits are skipped, which completes the byte.
 			br.GetBits(24);
-			Stream_model = (StreamModel) (int) br.GetBits(1);
-			User_interface_model = (UserInterfaceModel) (int) br.GetBits(1);
+			Stream_model = (StreamModel) br.GetBits(1);
+			User_interface_model = (UserInterfaceModel) br.GetBits(1);
 			br.GetBits(6);
 			// Only the multiplexed model carries the two time-outs. Each is 7 skipped bits
 			// followed by a 33-bit value, so 40 bits, or 5 bytes, per stamp. For the
@@ -124,7 +124,7 @@ namespace IesEditor
 			User_time_out_duration = (uint) br.GetBits(24);
 			// The (byte) cast keeps the count in the range 0 to 255 before it becomes the array
 			// size.
-			int num_of_pages = (int) (byte) br.GetBits(8);
+			int num_of_pages = (byte) br.GetBits(8);
 			// Resizing to the read count replaces any earlier pages when Demux runs again on the
 			// same object.
 			Array.Resize<Page>(ref m_Pages, num_of_pages);

@@ -44,7 +44,7 @@ namespace IesEditor
 			Palette_id_ref = (byte) br.GetBits(8);
 			// The count is 8 bits, which matches the 255-group limit that Add and Insert enforce.
 			byte num_of_bogs = (byte) br.GetBits(8);
-			Array.Resize<BOG>(ref m_BOGs, (int) num_of_bogs);
+			Array.Resize<BOG>(ref m_BOGs, num_of_bogs);
 			for (int i=0; i<num_of_bogs; i++)
 			{
 				BOGs[i] = new BOG().Demux(br);

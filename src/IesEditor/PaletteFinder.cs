@@ -152,7 +152,7 @@ namespace IesEditor
             // each at most 255 squared, far below 2^30.
             double bestd = 1 << 30;
             int best = 0;
-            i = netindex[(int)g]; /* Start at netindex[g] and work outwards */
+            i = netindex[g]; /* Start at netindex[g] and work outwards */
             j = i - 1;
 
             // Example: al = 51 gives 0.2, so a red difference of 10 adds 20 instead of 100.
@@ -481,7 +481,7 @@ namespace IesEditor
         public static void initnet(byte[] theclrs, int len, int colours, double gamma_c)
         {
             gamma_correction = gamma_c;
-            network = new nq_pixel[255];
+            network = new nq_pixel[MAXNETSIZE];
             thecolors = theclrs; lengthcount = len; netsize = colours;
 
             //biased color and rad inits
@@ -946,7 +946,7 @@ namespace IesEditor
             {
                 // Comparing dist with bestbiasd + bias[i] is the same as comparing dist - bias[i]
                 // with bestbiasd.
-                double bestbiasd2 = ((double)bestbiasd) + bias[i];
+                double bestbiasd2 = bestbiasd + bias[i];
                 a = (network[i].b - b); dist = Math.Abs(a) * alphaScale;
                 a = (network[i].r - r); dist += Math.Abs(a) * alphaScale;
                 if ((dist < bestd) || (dist < bestbiasd2))
@@ -1157,8 +1157,7 @@ namespace IesEditor
         {
             if (value.Width == 0 || value.Height == 0)
             {
-                var ret = new Bitmap(0, 0, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
-                return ret;
+                return new Bitmap(0, 0, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
             }
             else if (value.Width == 1 && value.Height == 1)
             {
