@@ -82,19 +82,15 @@ namespace Muxer.ObjectEditorAttributes
 		// sort the by name
 		public override PropertyDescriptorCollection GetProperties(ITypeDescriptorContext context, object value, Attribute[] attributes)
 		{
-			// The attribute value is never used. Each property's order is its position in
+			// PropertyOrder is not read. Each property's order is its position in
 			// TypeDescriptor's list, so the sort keeps that order.
 			PropertyDescriptorCollection pdc = TypeDescriptor.GetProperties(value, attributes);
 			ArrayList orderedNames = new ArrayList();
 			int i = 0;
 			foreach(PropertyDescriptor pd in pdc)
 			{
-				Attribute attribute = pd.Attributes[typeof(PropertyOrderAttribute)];
-				{
-					PropertyOrderAttribute poa = (PropertyOrderAttribute)attribute;
-					orderedNames.Add(new PropertyOrderPair(pd.Name, i));
-					i++;
-				}
+				orderedNames.Add(new PropertyOrderPair(pd.Name, i));
+				i++;
 			}
 			orderedNames.Sort();
 

@@ -314,14 +314,10 @@ namespace Muxer.Utils
         public void WriteASCIIString(string value)
         {
             Compensate();
-            char tmp;
-            byte tmpVal;
-            foreach (char obj in value)
+            foreach (char ch in value)
             {
-                tmp = (char)obj;
                 // Keeps only the low 8 bits of each UTF-16 code unit.
-                tmpVal = (byte)tmp;
-                memStream.WriteByte(tmpVal);
+                memStream.WriteByte((byte)ch);
                 bitCount += 8;
             }
         }
