@@ -1215,17 +1215,17 @@ namespace IesEditor
                 bmp32bit.UnlockBits(imgData);
                 bmp32bit.Dispose();
 
-                Bitmap bmp32bit_right = value.Clone(new Rectangle(0, value.Height - 1, value.Width, 1), System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+                Bitmap bmp32bit_lastRow = value.Clone(new Rectangle(0, value.Height - 1, value.Width, 1), System.Drawing.Imaging.PixelFormat.Format32bppArgb);
 
-                var rectr = new Rectangle(0, 0, bmp32bit_right.Width, bmp32bit_right.Height);
-                var imgDatar = bmp32bit_right.LockBits(rectr, ImageLockMode.ReadOnly, bmp32bit_right.PixelFormat);
+                var rectr = new Rectangle(0, 0, bmp32bit_lastRow.Width, bmp32bit_lastRow.Height);
+                var imgDatar = bmp32bit_lastRow.LockBits(rectr, ImageLockMode.ReadOnly, bmp32bit_lastRow.PixelFormat);
                 var pr = imgDatar.Scan0;
-                var imgSizer = bmp32bit_right.Width * bmp32bit_right.Height;
+                var imgSizer = bmp32bit_lastRow.Width * bmp32bit_lastRow.Height;
 
                 var bArrr = new int[imgSizer]; //bgra(yes! this order)
                 System.Runtime.InteropServices.Marshal.Copy(pr, bArrr, 0, imgSizer);
-                bmp32bit_right.UnlockBits(imgDatar);
-                bmp32bit_right.Dispose();
+                bmp32bit_lastRow.UnlockBits(imgDatar);
+                bmp32bit_lastRow.Dispose();
 
                 // The last row follows the others, so the row order is kept.
                 int[] bArrarr = new int[imgSize + imgSizer];
